@@ -399,7 +399,7 @@ public class WeldeVioPanel : MonoBehaviour
         });
     }
 
-    private byte[] ExportMapToBytes(Map map)
+    public static byte[] ExportMapToBytes(Map map)
     {
         try
         {
@@ -439,7 +439,7 @@ public class WeldeVioPanel : MonoBehaviour
 
                     sw.WriteLine("\t+NAME " + b.Name);
                     if (b.Rotation != 0) sw.WriteLine("\t+ROT " + (b.Rotation * -1).ToString(CultureInfo.InvariantCulture));
-                    if (b.Shape != BrickShape.Cube) sw.WriteLine("\t+SHAPE " + b.Shape.ToString());
+                    if (b.Shape != Brick.ShapeType.cube) sw.WriteLine("\t+SHAPE " + b.Shape.ToString());
                     if (!b.CollisionEnabled) sw.WriteLine("\t+NOCOLLISION");
                     if (!string.IsNullOrEmpty(b.Model)) sw.WriteLine("\t+MODEL " + b.Model);
                     if (b.Clickable)

@@ -57,7 +57,7 @@ public class WorkshopUpdater : MonoBehaviour
     {
         State = UpdateState.Checking;
 
-        string url = "https://api.workshop-updates.example/v1/workshop/minimumVersion";
+        string url = WeldeVioAPI.BaseUrl + "v1/workshop/minimumVersion";
 
         using (UnityWebRequest request = UnityWebRequest.Get(url))
         {
@@ -115,7 +115,7 @@ public class WorkshopUpdater : MonoBehaviour
         DownloadProgress = 0f;
 
         string url = string.IsNullOrEmpty(DownloadUrl)
-            ? "https://api.workshop-updates.example/v1/workshop/downloadInstaller/windows"
+            ? WeldeVioAPI.BaseUrl + "v1/workshop/downloadInstaller/windows"
             : DownloadUrl;
 
         string tempPath = Path.Combine(Application.temporaryCachePath, "WeldeVio-WorkshopSetup.exe");

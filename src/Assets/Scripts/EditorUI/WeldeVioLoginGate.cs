@@ -39,7 +39,7 @@ public class WeldeVioLoginGate : MonoBehaviour
 
     IEnumerator WaitForAuthRestore()
     {
-        while (WorkshopUpdater.instance != null && WorkshopUpdater.instance.State == WorkshopUpdater.UpdateState.Idle_Checking)
+        while (WorkshopUpdater.instance != null && WorkshopUpdater.instance.State == WorkshopUpdater.UpdateState.Checking)
         {
             yield return null;
         }

@@ -97,7 +97,7 @@ public class BrickCuller : MonoBehaviour
         foreach (Brick b in loadedMap.Bricks)
         {
             if (b == null || b.gameObject == null) continue;
-            if (b.Shape != Brick.BrickShape.Cube) continue;
+            if (b.Shape != Brick.ShapeType.cube) continue;
             // Only handle bricks rotated 0 or 180 degrees
             if (b.Rotation != 0 && b.Rotation != 180) continue;
 
