@@ -106,7 +106,8 @@ namespace UnityEngine
             hit = new RaycastHit { distance = float.MaxValue };
             foreach (Collider c in Colliders())
             {
-                if (c.Raycast(ray, maxDistance, out float d) && d < hit.distance)
+                // A near tie (a coplanar face, such as terrain on the baseplate) goes to the collider made later.
+                if (c.Raycast(ray, maxDistance, out float d) && d <= hit.distance + 1e-3f)
                 {
                     hit = new RaycastHit { distance = d, point = ray.GetPoint(d), collider = c };
                 }

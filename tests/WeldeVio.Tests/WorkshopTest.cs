@@ -15,15 +15,22 @@ public abstract class WorkshopTest : IAsyncLifetime
     protected WorkshopServer Server;
     protected readonly StringWriter Log = new StringWriter();
     protected readonly string Data = Path.Combine(Path.GetTempPath(), "weldevio-test-" + Guid.NewGuid().ToString("N"));
-    protected virtual WorkshopServerOptions Options => new WorkshopServerOptions();
 
     public async Task InitializeAsync()
     {
-        Server = await WorkshopServer.StartAsync(Options);
-        Environment.SetEnvironmentVariable("WELDEVIO_API_URL", Server.Url);
         Headless.DataRoot = Data;
         Headless.Out = Log;
         SettingsManager.Settings = new SettingsManager.EditorSettings { DiscordRP = false };
+        await Restart(new WorkshopServerOptions());
+    }
+
+    /// <summary>A new server with these settings, and the program started against it.</summary>
+    protected async Task Restart(WorkshopServerOptions options)
+    {
+        Headless.Reset();
+        if (Server != null) await Server.DisposeAsync();
+        Server = await WorkshopServer.StartAsync(options);
+        Environment.SetEnvironmentVariable("WELDEVIO_API_URL", Server.Url);
         Start();
     }
 
@@ -43,6 +50,12 @@ public abstract class WorkshopTest : IAsyncLifetime
     }
 
     protected static string Screen => Headless.Show();
+
+    protected static void Shows(string text)
+    {
+        string screen = Screen;
+        Assert.True(screen.Contains(text), "'" + text + "' is not on screen:\n" + screen);
+    }
 
     /// <summary>The number of the first control drawn after the label.</summary>
     protected static int After(string label)
@@ -71,6 +84,21 @@ public abstract class WorkshopTest : IAsyncLifetime
     }
 
     protected static Map LoadedMap => EditorMain.instance.LoadedMap;
+
+    /// <summary>What another client of the workshop does: a call with the signed-in user's token.</summary>
+    protected async Task<HttpResponseMessage> Call(string endpoint, HttpContent content = null)
+    {
+        using HttpClient http = new HttpClient();
+        http.DefaultRequestHeaders.Add("Authorization", "Bearer " + WeldeVioAuth.instance.Token);
+        return content == null ? await http.GetAsync(Server.Url + endpoint) : await http.PostAsync(Server.Url + endpoint, content);
+    }
+
+    protected Task<HttpResponseMessage> UploadMap(int set, byte[] brk)
+    {
+        MultipartFormDataContent form = new MultipartFormDataContent();
+        form.Add(new ByteArrayContent(brk), "brk", "map.brk");
+        return Call("v1/workshop/sets/" + set + "/uploadBrk", form);
+    }
 
     protected async Task<string> Post(string url, params (string, string)[] form)
     {
