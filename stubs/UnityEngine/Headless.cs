@@ -221,6 +221,14 @@ namespace UnityEngine
             return sb.ToString();
         }
 
+        /// <summary>Where one element is: its screen rect, for the mouse commands.</summary>
+        private static void ShowWhere(GuiElement el)
+        {
+            if (el == null) Out.WriteLine("Not on screen");
+            else Out.WriteLine(string.Format(CultureInfo.InvariantCulture, "{0} at x {1:0} y {2:0}, {3:0} x {4:0}; centre {5:0} {6:0}",
+                Format(el, true), el.Rect.x, el.Rect.y, el.Rect.width, el.Rect.height, el.Point.x, el.Point.y));
+        }
+
         private static void Flush(StringBuilder sb, List<string> line)
         {
             if (line.Count > 0) sb.AppendLine(string.Join("  ", line));
@@ -276,7 +284,10 @@ namespace UnityEngine
             {
                 switch (w[0])
                 {
-                    case "show": Out.Write(Show()); break;
+                    case "show":
+                        if (rest == "") Out.Write(Show());
+                        else ShowWhere(int.TryParse(rest, out int shown) ? ((List<GuiElement>)Imgui.last).Find(e => e.Number == shown) : Find(rest));
+                        break;
                     case "click":
                         if (int.TryParse(rest, out int n)) Click(n); else Click(rest);
                         break;
@@ -286,7 +297,7 @@ namespace UnityEngine
                     case "mouse": Mouse(w[1], Coord(w[2], 0), Coord(w[2], 1)); break;
                     case "wait": Wait(float.Parse(rest, CultureInfo.InvariantCulture)); break;
                     case "quit": Application.Quit(); break;
-                    default: Out.WriteLine("Commands: show, click N|TEXT, type N TEXT, set N VALUE, key NAME, mouse down|move|up X Y, wait SECONDS, quit"); break;
+                    default: Out.WriteLine("Commands: show [N|TEXT], click N|TEXT, type N TEXT, set N VALUE, key NAME, mouse down|move|up X Y, wait SECONDS, quit"); break;
                 }
             }
             catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException)
