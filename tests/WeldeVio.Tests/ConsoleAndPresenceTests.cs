@@ -1,0 +1,64 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using UnityEngine;
+using Xunit;
+
+public class ConsoleAndPresenceTests : WorkshopTest
+{
+    [Fact]
+    public void TheOutputConsoleShowsTimedLinesFiltersByLevelClearsAndKeepsAtMost500()
+    {
+        OpenNewSet();
+        Headless.Key("BackQuote");
+        Assert.Matches(new Regex(@"\[\d+\.\d\] \[WeldeVioLoginGate\] Selected set 'Castle'"), Screen);
+        Debug.LogWarning("careful");
+        Debug.LogError("broken");
+        Headless.Click("Warn+");
+        Assert.DoesNotContain("Selected set", Screen);
+        Shows("careful");
+        Headless.Click("Errors");
+        Assert.DoesNotContain("careful", Screen);
+        Shows("broken");
+        Headless.Click("Clear");
+        Shows("0 entries");
+        for (int i = 0; i < 600; i++) Debug.Log("line " + i);
+        Headless.Frame();
+        Shows("500 entries");
+        Headless.Click("X");
+        Assert.False(OutputConsole.instance.IsVisible);
+    }
+
+    static void WaitFor(Func<bool> done)
+    {
+        DateTime until = DateTime.UtcNow.AddSeconds(10);
+        while (!done() && DateTime.UtcNow < until) Headless.Frame();
+        Headless.Frame();
+    }
+
+    [Fact]
+    public void DiscordPresenceConnectsAtStartRetriesEvery30SecondsAndSendsActivities()
+    {
+        using DiscordIpcServer discord = new DiscordIpcServer(log: TextWriter.Null);
+        discord.Start();
+        Headless.Wait(31);
+        Assert.Empty(discord.Frames);
+
+        SettingsManager.Settings.DiscordRP = true;
+        Headless.Wait(31);
+        WaitFor(() => Log.ToString().Contains("[DiscordRPC] Connected to Discord"));
+        Assert.Contains("\"client_id\"", discord.Frames.Single());
+
+        DiscordRPC.instance.SetPresence("Building Castle", "3 bricks");
+        WaitFor(() => discord.Frames.Count == 2);
+        Assert.Matches("\"cmd\":\"SET_ACTIVITY\".*\"details\":\"Building Castle\",\"state\":\"3 bricks\",\"timestamps\":\\{\"start\":\\d+\\},\"assets\":\\{\"large_image\":\"icon\"", discord.Frames[1]);
+        DiscordRPC.instance.ClearPresence();
+        WaitFor(() => discord.Frames.Count == 3);
+        Assert.DoesNotContain("details", discord.Frames[2]);
+
+        Start();
+        WaitFor(() => discord.Frames.Count >= 4);
+        Assert.Contains("\"client_id\"", discord.Frames[3]);
+    }
+}
