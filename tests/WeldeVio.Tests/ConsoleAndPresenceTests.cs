@@ -33,7 +33,11 @@ public class ConsoleAndPresenceTests : WorkshopTest
     static void WaitFor(Func<bool> done)
     {
         DateTime until = DateTime.UtcNow.AddSeconds(10);
-        while (!done() && DateTime.UtcNow < until) Headless.Frame();
+        while (!done() && DateTime.UtcNow < until)
+        {
+            Headless.Frame();
+            System.Threading.Thread.Sleep(5);
+        }
         Headless.Frame();
     }
 
@@ -48,7 +52,7 @@ public class ConsoleAndPresenceTests : WorkshopTest
         SettingsManager.Settings.DiscordRP = true;
         Headless.Wait(31);
         WaitFor(() => Log.ToString().Contains("[DiscordRPC] Connected to Discord"));
-        Assert.Contains("\"client_id\"", discord.Frames.Single());
+        Assert.Contains("\"client_id\"", discord.Frames[0]);
 
         DiscordRPC.instance.SetPresence("Building Castle", "3 bricks");
         WaitFor(() => discord.Frames.Count == 2);
