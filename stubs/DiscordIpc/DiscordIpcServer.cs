@@ -1,13 +1,11 @@
-// Stand-in for the Discord desktop client's IPC pipe: answers the handshake and SET_ACTIVITY frames and records them.
+// Stand-in of the Discord client's IPC pipe: answers the handshake, acknowledges each frame and prints it.
 using System;
 using System.Buffers.Binary;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Pipes;
 using System.Text;
-using System.Text.Json;
 using System.Threading;
-using System.Threading.Channels;
 using System.Threading.Tasks;
 
 public class DiscordIpcServer : IDisposable
@@ -17,9 +15,7 @@ public class DiscordIpcServer : IDisposable
     private readonly string pipeName;
     private readonly TextWriter log;
     private readonly List<string> frames = new List<string>();
-    private readonly List<NamedPipeServerStream> pipes = new List<NamedPipeServerStream>();
     private readonly CancellationTokenSource stop = new CancellationTokenSource();
-    private Task acceptLoop;
 
     public DiscordIpcServer(string pipeName = "discord-ipc-0", TextWriter log = null)
     {
@@ -38,166 +34,68 @@ public class DiscordIpcServer : IDisposable
         }
     }
 
+    /// <summary>Accepts clients in the background, one after another or at the same time.</summary>
     public void Start()
     {
-        if (acceptLoop == null)
+        Task.Run(async () =>
         {
-            NamedPipeServerStream first = NewPipe();
-            acceptLoop = Task.Run(() => AcceptLoopAsync(first));
-        }
+            while (!stop.IsCancellationRequested)
+            {
+                var pipe = new NamedPipeServerStream(pipeName, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
+                try
+                {
+                    await pipe.WaitForConnectionAsync(stop.Token);
+                    _ = Task.Run(() => Serve(pipe));
+                }
+                catch (Exception)
+                {
+                    pipe.Dispose();
+                }
+            }
+        });
     }
 
     public void Dispose()
     {
         stop.Cancel();
-        lock (pipes)
-        {
-            pipes.ForEach(p => p.Dispose());
-            pipes.Clear();
-        }
-        acceptLoop?.Wait(2000);
     }
 
-    private NamedPipeServerStream NewPipe()
+    private async Task Serve(NamedPipeServerStream pipe)
     {
-        var pipe = new NamedPipeServerStream(pipeName, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
-        lock (pipes)
+        using (pipe)
         {
-            if (stop.IsCancellationRequested)
+            try
             {
-                pipe.Dispose();
-                throw new OperationCanceledException();
-            }
-            pipes.Add(pipe);
-        }
-        return pipe;
-    }
-
-    private void Close(NamedPipeServerStream pipe)
-    {
-        lock (pipes)
-        {
-            pipes.Remove(pipe);
-        }
-        pipe.Dispose();
-    }
-
-    private async Task AcceptLoopAsync(NamedPipeServerStream pipe)
-    {
-        try
-        {
-            while (true)
-            {
-                try
+                var header = new byte[8];
+                while (true)
                 {
-                    await pipe.WaitForConnectionAsync(stop.Token);
-                    NamedPipeServerStream connected = pipe;
-                    _ = Task.Run(() => ServeAsync(connected));
-                }
-                catch (IOException)
-                {
-                    Close(pipe);
-                }
-                pipe = NewPipe();
-            }
-        }
-        catch (Exception)
-        {
-            Close(pipe);
-        }
-    }
-
-    private async Task ServeAsync(NamedPipeServerStream pipe)
-    {
-        var replies = Channel.CreateBounded<byte[]>(new BoundedChannelOptions(64) { FullMode = BoundedChannelFullMode.DropWrite });
-        using var done = CancellationTokenSource.CreateLinkedTokenSource(stop.Token);
-        Task writer = WriteLoopAsync(pipe, replies.Reader, done.Token);
-        try
-        {
-            var header = new byte[8];
-            while (true)
-            {
-                await pipe.ReadExactlyAsync(header, done.Token);
-                int op = BinaryPrimitives.ReadInt32LittleEndian(header);
-                int length = BinaryPrimitives.ReadInt32LittleEndian(header.AsSpan(4));
-                if (length < 0 || length > 1 << 20)
-                {
-                    break;
-                }
-                var body = new byte[length];
-                await pipe.ReadExactlyAsync(body, done.Token);
-                string json = Encoding.UTF8.GetString(body);
-                lock (frames)
-                {
-                    frames.Add(json);
-                }
-                lock (log)
-                {
-                    log.WriteLine("op " + op + ": " + json);
-                }
-                string reply = op == 0 ? Ready : op == 1 ? Reply(json) : null;
-                if (reply != null)
-                {
-                    replies.Writer.TryWrite(Frame(1, reply));
-                }
-                else if (op == 3)
-                {
-                    replies.Writer.TryWrite(Frame(4, json));
-                }
-                else if (op == 2)
-                {
-                    break;
+                    await pipe.ReadExactlyAsync(header, stop.Token);
+                    int op = BinaryPrimitives.ReadInt32LittleEndian(header);
+                    var body = new byte[BinaryPrimitives.ReadInt32LittleEndian(header.AsSpan(4))];
+                    await pipe.ReadExactlyAsync(body, stop.Token);
+                    string json = Encoding.UTF8.GetString(body);
+                    lock (frames)
+                    {
+                        frames.Add(json);
+                        log.WriteLine("op " + op + ": " + json);
+                    }
+                    await Write(pipe, op == 0 ? Ready : "{\"evt\":null,\"data\":{}}");
                 }
             }
-        }
-        catch (Exception)
-        {
-        }
-        finally
-        {
-            done.Cancel();
-            await writer;
-            Close(pipe);
-        }
-    }
-
-    private static async Task WriteLoopAsync(Stream pipe, ChannelReader<byte[]> replies, CancellationToken token)
-    {
-        try
-        {
-            await foreach (byte[] frame in replies.ReadAllAsync(token))
+            catch (Exception)
             {
-                await pipe.WriteAsync(frame, token);
-                await pipe.FlushAsync(token);
+                // the client went away, or the stand-in stops
             }
         }
-        catch (Exception)
-        {
-        }
     }
 
-    private static string Reply(string json)
-    {
-        try
-        {
-            JsonElement root = JsonSerializer.Deserialize<JsonElement>(json);
-            string cmd = root.TryGetProperty("cmd", out JsonElement c) ? c.ToString() : null;
-            string nonce = root.TryGetProperty("nonce", out JsonElement n) ? n.ToString() : null;
-            return "{\"cmd\":" + JsonSerializer.Serialize(cmd) + ",\"evt\":null,\"nonce\":" + JsonSerializer.Serialize(nonce) + ",\"data\":{}}";
-        }
-        catch (Exception)
-        {
-            return null;
-        }
-    }
-
-    private static byte[] Frame(int op, string json)
+    private async Task Write(Stream pipe, string json)
     {
         byte[] body = Encoding.UTF8.GetBytes(json);
         var frame = new byte[8 + body.Length];
-        BinaryPrimitives.WriteInt32LittleEndian(frame, op);
+        BinaryPrimitives.WriteInt32LittleEndian(frame, 1);
         BinaryPrimitives.WriteInt32LittleEndian(frame.AsSpan(4), body.Length);
         body.CopyTo(frame, 8);
-        return frame;
+        await pipe.WriteAsync(frame, stop.Token);
     }
 }

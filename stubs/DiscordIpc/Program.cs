@@ -1,21 +1,16 @@
-// Stand-in entry point: serves the Discord IPC pipe "discord-ipc-0" until Ctrl+C (or SIGTERM).
+// Stand-in entry point: serves the Discord IPC pipe "discord-ipc-0" until Ctrl+C.
 using System;
-using System.Runtime.InteropServices;
-using System.Threading.Tasks;
+using System.Threading;
 
 using (var server = new DiscordIpcServer())
+using (var stopped = new ManualResetEventSlim())
 {
+    Console.CancelKeyPress += (sender, e) =>
+    {
+        e.Cancel = true;
+        stopped.Set();
+    };
     server.Start();
     Console.WriteLine("Discord IPC stand-in listening on discord-ipc-0");
-    var stop = new TaskCompletionSource<bool>();
-    Action<PosixSignalContext> handler = context =>
-    {
-        context.Cancel = true;
-        stop.TrySetResult(true);
-    };
-    using (PosixSignalRegistration.Create(PosixSignal.SIGINT, handler))
-    using (PosixSignalRegistration.Create(PosixSignal.SIGTERM, handler))
-    {
-        await stop.Task;
-    }
+    stopped.Wait();
 }
