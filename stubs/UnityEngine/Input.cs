@@ -24,7 +24,6 @@ namespace UnityEngine
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
         public static bool GetKey(KeyCode key) => held.Contains(key) || down.Contains(key);
         public static Vector3 mousePosition => new Vector3(mouse.x, Screen.height - mouse.y, 0);
-        public static bool GetMouseButton(int button) => button == 0 && mouseHeld;
     }
 }
 
@@ -51,7 +50,6 @@ namespace UnityEngine.InputSystem
     {
         public static Keyboard current { get; } = new Keyboard();
         public ButtonControl tabKey { get; } = Key(KeyCode.Tab);
-        public ButtonControl escapeKey { get; } = Key(KeyCode.Escape);
         private static ButtonControl Key(KeyCode k) => new ButtonControl(() => Input.GetKey(k), () => Input.GetKeyDown(k));
     }
 

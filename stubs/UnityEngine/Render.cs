@@ -44,7 +44,6 @@ namespace UnityEngine
         }
 
         public void SetPixel(int x, int y, Color c) => pixels[y * width + x] = c;
-        public Color GetPixel(int x, int y) => pixels[y * width + x];
         public void SetPixels(Color[] colors) => Array.Copy(colors, pixels, pixels.Length);
         public void Apply() { }
         public void Apply(bool updateMipmaps) { }
@@ -107,7 +106,7 @@ namespace UnityEngine
     {
         public float fieldOfView = 60f;
         public float nearClipPlane = 0.3f;
-        public Color backgroundColor = Color.black;
+        public Color backgroundColor;
         public static Camera main { get; private set; }
         public float aspect => Screen.width / (float)Screen.height;
 

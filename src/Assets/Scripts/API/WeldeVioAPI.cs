@@ -67,9 +67,5 @@ public static class WeldeVioAPI
         request.timeout = 60;
         if (!string.IsNullOrEmpty(token)) request.SetRequestHeader("Authorization", "Bearer " + token);
         yield return request.SendWebRequest();
-        if (request.result != UnityWebRequest.Result.Success)
-        {
-            Debug.LogWarning("[WeldeVioAPI] " + request.method + " " + request.url + " failed: " + request.error);
-        }
     }
 }
