@@ -98,6 +98,7 @@ public class EditingTests : WorkshopTest
         MapBuilder.instance.ShapeConstraints[Brick.ShapeType.cube] = new ShapeSizeConstraint(new Vector3(3, 3, 3), new Vector3(5, 5, 3));
         Assert.Equal(new Vector3(3, 3, 3), Insert("Cube").Scale);
 
+        SettingsManager.Settings.StudSnap = 1;
         cam.position = new Vector3(0, -20, -30);
         cam.rotation = Quaternion.LookRotation(-cam.position);
         Assert.Equal(0, Insert("Cube").Position.y); // hits the baseplate's underside at -1

@@ -28,7 +28,7 @@ public class SetTests : WorkshopTest
     }
 
     [Fact]
-    public async Task ChangeSetGoesBackToTheRefreshedList()
+    public async Task ChangeSetGoesBackToTheRefreshedListAndRefreshFetchesItAgain()
     {
         OpenNewSet("First");
         await Call("v1/workshop/sets/create", new StringContent("{\"name\":\"Second\",\"description\":\"\"}", Encoding.UTF8, "application/json"));
@@ -36,6 +36,9 @@ public class SetTests : WorkshopTest
         Assert.Equal(WeldeVioLoginGate.GatePhase.SetPicker, WeldeVioLoginGate.instance.Phase);
         Shows("*Second*");
         Shows("*First*");
+        await Call("v1/workshop/sets/create", new StringContent("{\"name\":\"Third\",\"description\":\"\"}", Encoding.UTF8, "application/json"));
+        Headless.Click("Refresh");
+        Shows("*Third*");
     }
 
     [Fact]
@@ -70,7 +73,7 @@ public class SetTests : WorkshopTest
     }
 
     [Fact]
-    public void TheF8PanelEditsASetAndPublishesTheMapToIt()
+    public async Task TheF8PanelEditsASetAndPublishesTheMapToIt()
     {
         OpenNewSet("Old");
         Headless.Click("Parts");
@@ -88,6 +91,7 @@ public class SetTests : WorkshopTest
 
         Headless.Click(After("[1] Renamed") + 1);
         Shows("Published to 'Renamed'!");
+        Assert.Equal(WeldeVioPanel.ExportMapToBytes(LoadedMap), await (await Call("v1/workshop/sets/1/downloadBrk")).Content.ReadAsByteArrayAsync());
         Headless.Click("+ New Set");
         Headless.Type(After("Set Name"), "Another");
         Headless.Click("Create");
