@@ -217,7 +217,7 @@ namespace UnityEngine
 
         private class Group
         {
-            public bool horizontal, area;
+            public bool horizontal;
             public float x, y, width = float.NaN, height = float.NaN, cursor, extent;
             public RectOffset pad = new RectOffset();
             public int line = -1, count;
@@ -266,7 +266,7 @@ namespace UnityEngine
             groups.Clear();
             clips.Clear();
             clips.Push(new Clip());
-            groups.Push(new Group { width = Screen.width, height = Screen.height, area = true });
+            groups.Push(new Group { width = Screen.width, height = Screen.height });
         }
 
         private static Vector2 Offset => clips.Peek().offset;
@@ -396,7 +396,7 @@ namespace UnityEngine
                 screen = screen == null ? view : Intersect(screen.Value, view);
             }
             clips.Push(new Clip { offset = new Vector2(c.offset.x + at.x, c.offset.y + at.y - scroll.y), screen = screen });
-            groups.Push(new Group { x = 0, y = 0, width = width, viewHeight = height, scrollKey = key, line = p.line, area = true });
+            groups.Push(new Group { x = 0, y = 0, width = width, viewHeight = height, scrollKey = key, line = p.line });
             return scroll;
         }
 
@@ -420,7 +420,7 @@ namespace UnityEngine
             RectOffset pad = style != null ? style.padding : new RectOffset();
             Clip c = clips.Peek();
             clips.Push(new Clip { offset = new Vector2(c.offset.x + r.x, c.offset.y + r.y), screen = c.screen });
-            Group g = new Group { x = pad.left, y = pad.top, width = r.width - pad.horizontal, height = r.height - pad.vertical, area = true };
+            Group g = new Group { x = pad.left, y = pad.top, width = r.width - pad.horizontal, height = r.height - pad.vertical };
             g.cursor = g.y;
             groups.Push(g);
         }
