@@ -14,7 +14,7 @@ namespace UnityEngine
         public static TextReader In = Console.In;
         public static TextWriter Out = Console.Out;
         public static string Version = "0.0.0";
-        public static string DataRoot = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "WeldeVio Workshop");
+        public static string DataRoot = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "WeldeVio Workshop");
         public static readonly List<string> OpenedUrls = new List<string>();
         public static bool QuitRequested;
 
