@@ -140,13 +140,9 @@ namespace UnityEngine
 
         private static void ClickAt(Vector2 point, int target)
         {
-            Input.mouse = point;
-            Input.mouseHeld = true;
-            mousePressedThisFrame = true;
-            pendingEvent = EventType.MouseDown;
+            Press("down", point);
             Frame();
-            Input.mouseHeld = false;
-            pendingEvent = EventType.MouseUp;
+            Press("up", point);
             clickTarget = target;
             Frame();
             Settle();
@@ -183,7 +179,14 @@ namespace UnityEngine
         /// <summary>Mouse "down", "move" or "up" at GUI coordinates; the button stays held between down and up.</summary>
         public static void Mouse(string action, float x, float y)
         {
-            Input.mouse = new Vector2(x, y);
+            Press(action, new Vector2(x, y));
+            Settle();
+        }
+
+        /// <summary>The mouse state and GUI event of the next frame.</summary>
+        private static void Press(string action, Vector2 point)
+        {
+            Input.mouse = point;
             if (action == "down")
             {
                 Input.mouseHeld = true;
@@ -199,7 +202,6 @@ namespace UnityEngine
             {
                 pendingEvent = Input.mouseHeld ? EventType.MouseDrag : EventType.MouseMove;
             }
-            Settle();
         }
 
         public static string Show()
