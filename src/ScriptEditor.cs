@@ -123,7 +123,7 @@ public class ScriptEditor : MonoBehaviour
 
             Color labelColor = (i == activeTab) ? Color.white : new Color(0.7f, 0.7f, 0.8f);
             if (GUILayout.Button(prefix + " " + sm.Scripts[i].filename, new GUIStyle(GUI.skin.label) { fontSize = 12, normal = { textColor = labelColor } }))
-                activeTab = i;
+                SetActiveTab(i);
 
             // Dirty indicator
             if (sm.HasUnsavedChanges)

@@ -43,6 +43,10 @@ public class OnlineTests : WorkshopTest
         Assert.Contains("world.bricks.find('cube')", Headless.Elements.First(e => e.Kind == "area").Text);
         Headless.Type(Code, "brick.kill();");
         Assert.Equal("brick.kill();", LoadedMap.Bricks.Single().ScriptCode);
+        Headless.Click("📋 game.js");
+        Assert.Equal(code, Headless.Elements.First(e => e.Kind == "area").Text);
+        Headless.Click("[Brick] cube");
+        Assert.Equal("brick.kill();", Headless.Elements.First(e => e.Kind == "area").Text);
     }
 
     static string MeshFile(string folder)
