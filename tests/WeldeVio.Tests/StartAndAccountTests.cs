@@ -74,6 +74,12 @@ public class StartAndAccountTests : WorkshopTest
         Assert.Contains("Signed in", await Post(page, ("username", "builder"), ("password", "bricks123")));
         Headless.Wait(3);
         Shows("Welcome, builder");
+
+        Headless.Click("Logout");
+        Headless.Click("Sign In via Browser");
+        SignIn();
+        Headless.Wait(3);
+        Shows("Welcome, builder");
     }
 
     [Fact]

@@ -92,7 +92,7 @@ public class WeldeVioAuth : MonoBehaviour
         {
             Application.OpenURL(start.url);
             LoginStatus = "Waiting for sign-in in your browser...";
-            while (true)
+            while (!IsLoggedIn)
             {
                 yield return new WaitForSeconds(2f);
                 yield return WeldeVioAPI.Get("v1/auth/browser/poll/" + start.code, null, (s, r, c) => { ok = s; body = r; });
