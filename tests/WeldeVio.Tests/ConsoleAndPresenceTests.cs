@@ -54,10 +54,10 @@ public class ConsoleAndPresenceTests : WorkshopTest
         WaitFor(() => Log.ToString().Contains("[DiscordRPC] Connected to Discord"));
         Assert.Contains("\"client_id\"", discord.Frames[0]);
 
-        DiscordRPC.instance.SetPresence("Building Castle", "3 bricks");
+        OpenNewSet();
         WaitFor(() => discord.Frames.Count == 2);
-        Assert.Matches("\"cmd\":\"SET_ACTIVITY\".*\"details\":\"Building Castle\",\"state\":\"3 bricks\",\"timestamps\":\\{\"start\":\\d+\\},\"assets\":\\{\"large_image\":\"icon\"", discord.Frames[1]);
-        DiscordRPC.instance.ClearPresence();
+        Assert.Matches("\"cmd\":\"SET_ACTIVITY\".*\"details\":\"Editing Castle\",\"timestamps\":\\{\"start\":\\d+\\},\"assets\":\\{\"large_image\":\"icon\"", discord.Frames[1]);
+        Headless.Click("Change Set");
         WaitFor(() => discord.Frames.Count == 3);
         Assert.DoesNotContain("details", discord.Frames[2]);
 

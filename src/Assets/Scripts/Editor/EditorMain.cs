@@ -26,6 +26,7 @@ public class EditorMain : MonoBehaviour
         MapBuilder.instance.BuildMap(map);
         EditorUI.instance.FillHierarchy(map);
         if (BrickCuller.instance != null) BrickCuller.instance.MarkDirty();
+        if (DiscordRPC.instance != null) DiscordRPC.instance.SetPresence("Editing " + map.Name);
         if (log) Debug.Log("[EditorMain] Loaded map '" + map.Name + "' (" + map.Bricks.Count + " bricks)");
     }
 }

@@ -446,20 +446,20 @@ public class WeldeVioLoginGate : MonoBehaviour
             catch (System.Exception ex)
             {
                 Debug.LogError("[WeldeVioLoginGate] Failed to parse map: " + ex.Message);
-                EditorMain.instance.NewMap();
+                EditorMain.instance.LoadMap(new Map { Name = name }, false);
                 EditorMain.instance.LoadedMap.Name = name;
             }
         }
         else if (httpCode == 404)
         {
             Debug.Log("[WeldeVioLoginGate] No existing map for set '" + name + "', creating new map");
-            EditorMain.instance.NewMap();
+            EditorMain.instance.LoadMap(new Map { Name = name }, false);
             EditorMain.instance.LoadedMap.Name = name;
         }
         else
         {
             Debug.LogWarning("[WeldeVioLoginGate] Failed to download map (HTTP " + httpCode + "), creating new map");
-            EditorMain.instance.NewMap();
+            EditorMain.instance.LoadMap(new Map { Name = name }, false);
             EditorMain.instance.LoadedMap.Name = name;
         }
 
@@ -512,6 +512,7 @@ public class WeldeVioLoginGate : MonoBehaviour
         Phase = GatePhase.SetPicker;
         SelectedSetId = 0;
         SelectedSetName = "";
+        if (DiscordRPC.instance != null) DiscordRPC.instance.ClearPresence();
         if (WeldeVioSetManager.instance != null)
         {
             WeldeVioSetManager.instance.FetchSets();
