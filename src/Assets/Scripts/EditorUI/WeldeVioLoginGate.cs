@@ -447,20 +447,17 @@ public class WeldeVioLoginGate : MonoBehaviour
             {
                 Debug.LogError("[WeldeVioLoginGate] Failed to parse map: " + ex.Message);
                 EditorMain.instance.LoadMap(new Map { Name = name }, false);
-                EditorMain.instance.LoadedMap.Name = name;
             }
         }
         else if (httpCode == 404)
         {
             Debug.Log("[WeldeVioLoginGate] No existing map for set '" + name + "', creating new map");
             EditorMain.instance.LoadMap(new Map { Name = name }, false);
-            EditorMain.instance.LoadedMap.Name = name;
         }
         else
         {
             Debug.LogWarning("[WeldeVioLoginGate] Failed to download map (HTTP " + httpCode + "), creating new map");
             EditorMain.instance.LoadMap(new Map { Name = name }, false);
-            EditorMain.instance.LoadedMap.Name = name;
         }
 
         isLoadingMap = false;
