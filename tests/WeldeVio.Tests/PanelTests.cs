@@ -43,6 +43,11 @@ public class PanelTests : WorkshopTest
         Assert.Equal(ScriptManager.instance.Scripts[0].code, LoadedMap.Bricks.Single().ScriptCode);
         Shows("🧱⚡ Brick");
         Shows("[Brick] Brick");
+
+        Headless.Click("Close");
+        Headless.Click(Headless.Find("🧱⚡ Brick").Number - 1); // its ▶ shows the brick's script row
+        Drag(Headless.Find("📜 Script").Point, new Vector2(900, 600)); // the selected brick's own script onto itself
+        Assert.Equal(ScriptManager.instance.Scripts[0].code, LoadedMap.Bricks.Single().ScriptCode);
     }
 
     [Fact]
@@ -85,6 +90,9 @@ public class PanelTests : WorkshopTest
         Shows("🧱 Tower");
         Headless.Type(After("Position"), "5");
         Assert.Equal(5, brick.gameObject.transform.position.x);
+        Headless.Type(After("Position"), "5.125");
+        Headless.Type(After("Position"), "");
+        Assert.Equal(5.125f, brick.Position.x); // neither rounded to the field's 5.13 nor cleared to 0
         Headless.Type(After("Rotation"), "370");
         Assert.Equal(10, brick.Rotation);
         Headless.Type(After("Alpha"), "300");

@@ -901,9 +901,9 @@ public class DockablePanels : MonoBehaviour
         string zStr = GUILayout.TextField(value.z.ToString("F2"), fieldStyle, GUILayout.Width(50));
         GUILayout.EndHorizontal();
 
-        float xVal; float.TryParse(xStr, out xVal);
-        float yVal; float.TryParse(yStr, out yVal);
-        float zVal; float.TryParse(zStr, out zVal);
+        float xVal; if (xStr == value.x.ToString("F2") || !float.TryParse(xStr, out xVal)) xVal = value.x;
+        float yVal; if (yStr == value.y.ToString("F2") || !float.TryParse(yStr, out yVal)) yVal = value.y;
+        float zVal; if (zStr == value.z.ToString("F2") || !float.TryParse(zStr, out zVal)) zVal = value.z;
         return new Vector3(xVal, yVal, zVal);
     }
 
@@ -922,6 +922,7 @@ public class DockablePanels : MonoBehaviour
         GUI.DrawTexture(new Rect(r.x, r.yMax - 1, r.width, 1), Texture2D.whiteTexture);
         GUI.DrawTexture(new Rect(r.x, r.y, 1, r.height), Texture2D.whiteTexture);
         GUI.DrawTexture(new Rect(r.xMax - 1, r.y, 1, r.height), Texture2D.whiteTexture);
+        Destroy(tex);
     }
 
     void DrawResizeHandle(Rect panel)
@@ -947,7 +948,7 @@ public class DockablePanels : MonoBehaviour
                 if (dragScriptBrick != null)
                 {
                     brick.ScriptCode = dragScriptBrick.ScriptCode;
-                    dragScriptBrick.ScriptCode = "";
+                    if (dragScriptBrick != brick) dragScriptBrick.ScriptCode = "";
                 }
                 else if (dragScriptIndex >= 0 && ScriptManager.instance != null && dragScriptIndex < ScriptManager.instance.Scripts.Count)
                 {
