@@ -148,6 +148,7 @@ public class InsertPartsPicker : MonoBehaviour
         Color shapeColor = GetShapeColor(entry.shape);
         Texture2D tex = MakeTex(1, 1, shapeColor);
         GUILayout.Box(tex, GUILayout.Width(40), GUILayout.Height(40));
+        Destroy(tex);
 
         GUILayout.Label(entry.name, new GUIStyle(GUI.skin.label) {
             fontSize = 12, fontStyle = FontStyle.Bold,
