@@ -19,6 +19,9 @@ public class OnlineTests : WorkshopTest
         Shows("📜 main.js");
         Shows("● Unsaved");
         Headless.Click("×");
+        Headless.Click("+ New Script");
+        Shows("📜 script3.js"); // not a second script2.js
+        Headless.Click("×");
         Headless.Type(After("File:"), "game.js");
         Headless.Click("Local");
         string code = "say(\"hi\");\n\tpath = 'C:\\\\maps';";

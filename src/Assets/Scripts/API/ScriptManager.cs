@@ -161,13 +161,16 @@ public class ScriptManager : MonoBehaviour
     {
         if (string.IsNullOrEmpty(filename))
         {
-            int n = Scripts.Count + 1;
-            if (scriptType == "server")
-                filename = n == 1 ? "main.js" : $"script{n}.js";
-            else if (scriptType == "replicated")
-                filename = $"module{n}.js";
-            else
-                filename = $"store{n}.js";
+            // The next number whose name no script has yet (an earlier script may have been removed)
+            for (int n = Scripts.Count + 1; string.IsNullOrEmpty(filename) || Scripts.Exists(s => s.filename == filename); n++)
+            {
+                if (scriptType == "server")
+                    filename = n == 1 ? "main.js" : $"script{n}.js";
+                else if (scriptType == "replicated")
+                    filename = $"module{n}.js";
+                else
+                    filename = $"store{n}.js";
+            }
         }
 
         string defaultCode;
