@@ -76,6 +76,9 @@ public class SetTests : WorkshopTest
     public async Task TheF8PanelEditsASetAndPublishesTheMapToIt()
     {
         OpenNewSet("Old");
+        WeldeVioSetManager.instance.UpdateSet(1, "Old", "A description");
+        Headless.Settle();
+        Assert.Contains("\"is_active\":true", await (await Call("v1/workshop/sets")).Content.ReadAsStringAsync()); // an update without the flag leaves the set active
         Headless.Click("Parts");
         Headless.Click("Cube");
         Headless.Key("F8");

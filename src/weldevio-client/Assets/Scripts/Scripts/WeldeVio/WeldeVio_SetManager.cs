@@ -279,7 +279,8 @@ public class WeldeVioSetManager : MonoBehaviour
 
         var reqData = new UpdateSetRequest { name = name, description = description };
         if (isActive.HasValue) reqData.is_active = isActive.Value;
-        string json = JsonUtility.ToJson(reqData);
+        // Without isActive the request leaves is_active out, so the set keeps its state
+        string json = isActive.HasValue ? JsonUtility.ToJson(reqData) : JsonUtility.ToJson(new CreateSetRequest { name = name, description = description });
 
         bool success = false;
         
