@@ -85,6 +85,9 @@ public class EditingTests : WorkshopTest
         Assert.Equal(new Vector3(0, 0, 0), dome.Position);
         Shows("1 bricks");
         Assert.NotNull(dome.gameObject.GetComponent<BrickGO>());
+        Assert.NotEmpty(dome.gameObject.GetComponent<MeshFilter>().mesh.triangles);
+        Assert.True(Physics.Raycast(new Vector3(20, 5, 20), Vector3.down, out RaycastHit hit, 10f));
+        Assert.NotEmpty(hit.collider.GetComponent<MeshFilter>().mesh.triangles); // the baseplate is drawn
     }
 
     [Fact]

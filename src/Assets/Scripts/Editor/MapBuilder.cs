@@ -56,7 +56,7 @@ public class MapBuilder : MonoBehaviour
         go.transform.SetParent(bricksRoot.transform, false);
         go.AddComponent<BrickGO>().brick = brick;
         go.AddComponent<BoxCollider>();
-        go.AddComponent<MeshFilter>();
+        go.AddComponent<MeshFilter>().mesh = Resources.GetBuiltinResource<Mesh>("Cube.fbx");
         go.AddComponent<MeshRenderer>().material = new Material(Shader.Find("Standard"));
         brick.brickShape = go.AddComponent<BrickShape>();
         brick.gameObject = go;
@@ -71,6 +71,7 @@ public class MapBuilder : MonoBehaviour
         {
             baseplate = new GameObject("Baseplate");
             baseplate.AddComponent<BoxCollider>();
+            baseplate.AddComponent<MeshFilter>().mesh = Resources.GetBuiltinResource<Mesh>("Cube.fbx");
             baseplate.AddComponent<MeshRenderer>().material = new Material(Shader.Find("Standard"));
         }
         baseplate.SetActive(map.BaseplateSize > 0);
