@@ -47,6 +47,10 @@ public class SceneTests : WorkshopTest
         Assert.True(Rendered(Load(plus).Bricks[0]));
         Vector3[] far = { new Vector3(9, 1, 9), new Vector3(11, 1, 9), new Vector3(13, 1, 9) };
         Assert.False(Rendered(Load(plus.Concat(far)).Bricks[0]));
+        LoadedMap.Bricks[9].Scale = new Vector3(0.4f, 0.4f, 0.4f); // a small cube alone is not its own neighbour
+        MapBuilder.instance.UpdateBrickTransform(LoadedMap.Bricks[9]);
+        Headless.Settle();
+        Assert.True(Rendered(LoadedMap.Bricks[9]));
 
         Load(plus.Concat(far));
         LoadedMap.Bricks[1].Shape = Brick.ShapeType.slope;
@@ -63,6 +67,9 @@ public class SceneTests : WorkshopTest
         Headless.Settle();
         Assert.True(Rendered(map.Bricks.Last()));
         Assert.False(Rendered(map.Bricks[0]));
+        map.Bricks.RemoveRange(400, 100);
+        Headless.Settle();
+        Assert.True(Rendered(map.Bricks[0])); // a small map again: nothing stays distance-hidden
     }
 
     [Fact]

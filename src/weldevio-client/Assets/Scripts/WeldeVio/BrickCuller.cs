@@ -184,7 +184,8 @@ public class BrickCuller : MonoBehaviour
         Vector3Int quantPos = QuantizePosition(neighborPos);
 
         Brick neighbor;
-        if (!grid.TryGetValue(quantPos, out neighbor)) return false;
+        // A small brick's offset can round back to its own cell: it is not its own neighbor
+        if (quantPos.Equals(QuantizePosition(pos)) || !grid.TryGetValue(quantPos, out neighbor)) return false;
 
         // Verify the neighbor's cross-section actually covers this face
         // If we're moving along X, the neighbor's Y and Z extents must cover our Y × Z area
@@ -243,8 +244,8 @@ public class BrickCuller : MonoBehaviour
 
         Map loadedMap = EditorMain.instance.LoadedMap;
         if (loadedMap == null) return;
-        // Don't distance-cull small maps
-        if (loadedMap.Bricks.Count < 500) return;
+        // Don't distance-cull small maps: show again what was hidden while the map was large
+        bool smallMap = loadedMap.Bricks.Count < 500;
 
         Vector3 cameraPos = MapBuilder.instance.mainCam.transform.position;
         float cullDistSq = CULL_DISTANCE * CULL_DISTANCE;
@@ -254,7 +255,7 @@ public class BrickCuller : MonoBehaviour
             if (b == null || b.gameObject == null) continue;
             if (hiddenBrickIds.Contains(b.ID)) continue; // already hidden by occlusion
 
-            bool shouldRender = (b.Position - cameraPos).sqrMagnitude < cullDistSq;
+            bool shouldRender = smallMap || (b.Position - cameraPos).sqrMagnitude < cullDistSq;
 
             // Only toggle if state changed
             MeshRenderer rend = b.gameObject.GetComponentInChildren<MeshRenderer>();
