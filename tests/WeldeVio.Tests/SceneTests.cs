@@ -107,6 +107,12 @@ public class SceneTests : WorkshopTest
         Shows("Resolution: 129x129");
         Shows("Size: 100x100");
         TerrainData data = SmoothTerrain.instance.GetComponentInChildren<Terrain>().terrainData;
+        Vector2 header = Headless.Find("☰ Terrain Tools").Point;
+        Headless.Mouse("down", header.x, header.y);
+        Headless.Mouse("move", 960, 800);
+        Headless.Mouse("up", 960, 800);
+        Headless.Click("Raise");
+        Assert.Equal(0, data.GetHeights(0, 0, 129, 129).Cast<float>().Max()); // dragging and clicking the panel sculpts nothing behind it
 
         Headless.Mouse("down", 960, 540);
         Headless.Mouse("up", 960, 540);

@@ -45,15 +45,17 @@ public class TerrainBrush : MonoBehaviour {
             visible = !visible;
 
         if (!visible || !EditorMain.instance.MapIsLoaded) return;
+        Vector2 mouse = Mouse.current.position.ReadValue();
+        bool overPanel = isDragging || new Rect(panelPos.x, panelPos.y, panelW, panelH).Contains(new Vector2(mouse.x, Screen.height - mouse.y));
 
         if (terrainTab == 1 && SmoothTerrain.instance != null && SmoothTerrain.instance.IsActive) {
-            bool painting = Mouse.current.leftButton.isPressed && !EventSystem.current.IsPointerOverGameObject();
+            bool painting = Mouse.current.leftButton.isPressed && !EventSystem.current.IsPointerOverGameObject() && !overPanel;
             if (painting) { brushActive = true; SmoothTerrain.instance.ApplyBrush(mode.ToString(), brushRadius, brushStrength); }
             else brushActive = false;
             return;
         }
 
-        bool paintingV1 = Mouse.current.leftButton.isPressed && !EventSystem.current.IsPointerOverGameObject();
+        bool paintingV1 = Mouse.current.leftButton.isPressed && !EventSystem.current.IsPointerOverGameObject() && !overPanel;
         if (paintingV1) { brushActive = true; ApplyBrush(); }
         else brushActive = false;
     }
