@@ -59,17 +59,21 @@ namespace UnityEngine
 
     public static class Resources
     {
-        /// <summary>The engine's built-in assets: here only "Cube.fbx", the unit cube's mesh.</summary>
+        private static Mesh cube;
+
+        /// <summary>The engine's built-in assets: here only "Cube.fbx", the unit cube's mesh, one shared asset as in Unity.</summary>
         public static T GetBuiltinResource<T>(string path) where T : Object
         {
             if (path != "Cube.fbx") return null;
+            if (cube != null) return cube as T;
             Vector3[] corners = new Vector3[8];
             for (int i = 0; i < 8; i++) corners[i] = new Vector3((i >> 2) - 0.5f, ((i >> 1) & 1) - 0.5f, (i & 1) - 0.5f);
             int[] quads = { 0, 1, 3, 2, 4, 6, 7, 5, 0, 4, 5, 1, 2, 3, 7, 6, 0, 2, 6, 4, 1, 5, 7, 3 };
             int[] triangles = new int[36];
             for (int q = 0; q < 24; q += 4) // each face's quad as two triangles
                 new[] { quads[q], quads[q + 1], quads[q + 2], quads[q], quads[q + 2], quads[q + 3] }.CopyTo(triangles, q / 4 * 6);
-            return new Mesh { name = "Cube", vertices = corners, triangles = triangles } as T;
+            cube = new Mesh { name = "Cube", vertices = corners, triangles = triangles };
+            return cube as T;
         }
     }
 
