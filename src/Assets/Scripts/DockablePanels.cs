@@ -326,7 +326,7 @@ public class DockablePanels : MonoBehaviour
 
         Rect header = new Rect(hierarchyRect.x, hierarchyRect.y, hierarchyRect.width, HEADER_H);
         GUI.Box(header, "", headerStyle);
-        GUI.Label(new Rect(header.x + 10, header.y, header.width - 20, header.height - 0), "Explorer", headerLabelStyle);
+        GUI.Label(new Rect(header.x + 10, header.y, header.width - 20, header.height), "Explorer", headerLabelStyle);
 
         if (GUI.Button(new Rect(header.xMax - 70, header.y + 4, 60, 20), "+ Group", btnStyle))
         {
@@ -937,7 +937,6 @@ public class DockablePanels : MonoBehaviour
     void HandleScriptDrop(Vector2 dropPos)
     {
         if (EditorMain.instance == null || !EditorMain.instance.MapIsLoaded) return;
-        Map map = EditorMain.instance.LoadedMap;
 
         if (EditorUI.instance != null && EditorUI.instance.SelectedElements.Count == 1 &&
             EditorUI.instance.SelectedElements[0].Type == Map.ElementType.Brick)

@@ -95,7 +95,7 @@ public class InsertPartsPicker : MonoBehaviour
         GUILayout.BeginHorizontal();
         GUILayout.Label("Insert Part", headerStyle);
         GUILayout.FlexibleSpace();
-        if (GUILayout.Button("X", new GUILayoutOption[] { GUILayout.Width(24), GUILayout.Height(24) }))
+        if (GUILayout.Button("X", GUILayout.Width(24), GUILayout.Height(24)))
             visible = false;
         GUILayout.EndHorizontal();
 

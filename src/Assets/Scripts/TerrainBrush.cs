@@ -75,7 +75,6 @@ public class TerrainBrush : MonoBehaviour {
         if (affected.Count == 0) return;
 
         float dt = Time.deltaTime;
-        var mode = this.mode;
 
         switch (mode) {
             case BrushMode.Raise:

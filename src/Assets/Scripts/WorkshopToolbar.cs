@@ -97,8 +97,7 @@ public class WorkshopToolbar : MonoBehaviour
         // Upload Mesh — membership required (file picker + mesh browser toggle)
         if (WeldeVioAuth.instance != null && WeldeVioAuth.instance.Membership > 0)
         {
-            bool meshUploadActive = isMeshUploading;
-            if (DrawTab("Mesh", meshUploadActive)) { OpenMeshFilePicker(); }
+            if (DrawTab("Mesh", isMeshUploading)) { OpenMeshFilePicker(); }
             bool meshActive = MeshBrowser.instance != null && MeshBrowser.instance.IsVisible;
             if (DrawTab("Meshes", meshActive)) { if (MeshBrowser.instance != null) { MeshBrowser.instance.Toggle(); } }
         }

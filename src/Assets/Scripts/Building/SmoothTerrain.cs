@@ -105,7 +105,7 @@ public class SmoothTerrain : MonoBehaviour
         if (terrain == null || terrainData == null) return;
 
         // Raycast from the mouse position through the builder camera.
-        Vector2 mouse = ((Vector2)UnityEngine.InputSystem.Mouse.current.position.ReadValue());
+        Vector2 mouse = UnityEngine.InputSystem.Mouse.current.position.ReadValue();
         Ray ray = MapBuilder.instance.mainCam.ScreenPointToRay(mouse);
         RaycastHit hit;
         if (!Physics.Raycast(ray, out hit, 500f)) return;
