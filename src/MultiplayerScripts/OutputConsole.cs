@@ -109,7 +109,7 @@ public class OutputConsole : MonoBehaviour
         GUILayout.Label("Output", headerStyle, GUILayout.Width(60));
 
         string[] filterLabels = { "All", "Warn+", "Errors" };
-        for (int i = 0; i <= 2; i++)
+        for (int i = 0; i < filterLabels.Length; i++)
         {
             GUIStyle fs = filterLevel == i ? btnStyle : GUI.skin.button;
             if (GUILayout.Button(filterLabels[i], fs, GUILayout.Width(60), GUILayout.Height(20)))

@@ -301,9 +301,8 @@ public class DockablePanels : MonoBehaviour
 
     void SnapPanel(ref Rect panel, Rect other)
     {
-        float topBarHeight = 52f;
         if (Mathf.Abs(panel.x) < SNAP_DIST) panel.x = 0;
-        if (Mathf.Abs(panel.y - topBarHeight) < SNAP_DIST) panel.y = topBarHeight;
+        if (Mathf.Abs(panel.y - WorkshopToolbar.BAR_H) < SNAP_DIST) panel.y = WorkshopToolbar.BAR_H;
         if (Mathf.Abs(panel.xMax - Screen.width) < SNAP_DIST) panel.x = Screen.width - panel.width;
         if (Mathf.Abs(panel.yMax - Screen.height) < SNAP_DIST) panel.y = Screen.height - panel.height;
 
@@ -317,7 +316,7 @@ public class DockablePanels : MonoBehaviour
         { panel.x = other.xMax; }
 
         panel.x = Mathf.Clamp(panel.x, 0, Screen.width - panel.width);
-        panel.y = Mathf.Clamp(panel.y, topBarHeight, Screen.height - panel.height);
+        panel.y = Mathf.Clamp(panel.y, WorkshopToolbar.BAR_H, Screen.height - panel.height);
     }
 
     void DrawHierarchyPanel()
