@@ -435,8 +435,8 @@ public class ScriptEditor : MonoBehaviour
         Texture2D toolbarTex = MakeTex(1, 1, new Color(0.14f, 0.14f, 0.2f));
         Texture2D tabTex = MakeTex(1, 1, new Color(0.16f, 0.16f, 0.24f));
         Texture2D tabActTex = MakeTex(1, 1, new Color(0.2f, 0.2f, 0.32f));
-        Texture2D codeTex = MakeTex(1, 1, new Color(0.12f, 0.12f, 0.18f));
-        Texture2D helpTex = MakeTex(1, 1, new Color(0.08f, 0.08f, 0.12f));
+        Texture2D helpTex = MakeTex(1, 1, new Color(0.12f, 0.12f, 0.18f));
+        Texture2D codeTex = MakeTex(1, 1, new Color(0.08f, 0.08f, 0.12f));
         Texture2D btnTex = MakeTex(1, 1, new Color(0.25f, 0.25f, 0.35f));
         Texture2D btnHovTex = MakeTex(1, 1, new Color(0.3f, 0.3f, 0.42f));
         Texture2D primTex = MakeTex(1, 1, new Color(0.22f, 0.55f, 0.95f));
@@ -454,7 +454,7 @@ public class ScriptEditor : MonoBehaviour
         tabAddStyle = new GUIStyle(GUI.skin.button) { fontSize = 12, normal = { textColor = new Color(0.3f, 0.7f, 1f) } };
 
         codeStyle = new GUIStyle(GUI.skin.textArea);
-        codeStyle.normal.background = helpTex;
+        codeStyle.normal.background = codeTex;
         codeStyle.normal.textColor = new Color(0.85f, 0.85f, 0.85f);
         codeStyle.font = Font.CreateDynamicFontFromOSFont("Consolas", 14);
         codeStyle.fontSize = 14;
@@ -476,7 +476,7 @@ public class ScriptEditor : MonoBehaviour
         btnPrimary.normal.textColor = Color.white;
         btnPrimary.hover.textColor = Color.white;
 
-        helpStyle = new GUIStyle(GUI.skin.box) { normal = { background = codeTex }, padding = new RectOffset(12, 12, 10, 10) };
+        helpStyle = new GUIStyle(GUI.skin.box) { normal = { background = helpTex }, padding = new RectOffset(12, 12, 10, 10) };
         helpCodeStyle = new GUIStyle(GUI.skin.label) { fontSize = 12, normal = { textColor = new Color(0.75f, 0.85f, 0.75f) } };
         helpCodeStyle.font = Font.CreateDynamicFontFromOSFont("Consolas", 12);
 

@@ -909,11 +909,11 @@ public class DockablePanels : MonoBehaviour
     void DrawColorField(Color color, System.Action onClick)
     {
         Rect r = GUILayoutUtility.GetRect(40, 20, GUILayout.Width(40), GUILayout.Height(20));
-        EditorDrawColorBox(r, color);
+        DrawColorBox(r, color);
         if (GUI.Button(r, "", GUIStyle.none) && onClick != null) onClick();
     }
 
-    void EditorDrawColorBox(Rect r, Color c)
+    void DrawColorBox(Rect r, Color c)
     {
         Texture2D tex = MakeTex(1, 1, c);
         GUI.DrawTexture(r, tex);

@@ -217,10 +217,10 @@ public class TerrainBrush : MonoBehaviour {
     private void DrawV1Panel() {
         GUILayout.Label("Brush Mode", labelStyle);
         GUILayout.BeginHorizontal();
-        string[] ml = { "Raise", "Lower", "Flatten", "Smooth" };
-        for (int i = 0; i < ml.Length; i++) {
-            GUIStyle bs = (int)mode == i ? btnActiveStyle : btnStyle;
-            if (GUILayout.Button(ml[i], bs, GUILayout.Height(28))) mode = (BrushMode)i;
+        string[] modeNames = { "Raise", "Lower", "Flatten", "Smooth" };
+        for (int i = 0; i < modeNames.Length; i++) {
+            GUIStyle style = (int)mode == i ? btnActiveStyle : btnStyle;
+            if (GUILayout.Button(modeNames[i], style, GUILayout.Height(28))) mode = (BrushMode)i;
         }
         GUILayout.EndHorizontal();
 
@@ -267,10 +267,10 @@ public class TerrainBrush : MonoBehaviour {
     private void DrawV2Panel() {
         GUILayout.Label("Brush Mode", labelStyle);
         GUILayout.BeginHorizontal();
-        string[] ml = { "Raise", "Lower", "Flatten", "Smooth" };
-        for (int i = 0; i < ml.Length; i++) {
-            GUIStyle bs = (int)mode == i ? btnActiveStyle : btnStyle;
-            if (GUILayout.Button(ml[i], bs, GUILayout.Height(28))) mode = (BrushMode)i;
+        string[] modeNames = { "Raise", "Lower", "Flatten", "Smooth" };
+        for (int i = 0; i < modeNames.Length; i++) {
+            GUIStyle style = (int)mode == i ? btnActiveStyle : btnStyle;
+            if (GUILayout.Button(modeNames[i], style, GUILayout.Height(28))) mode = (BrushMode)i;
         }
         GUILayout.EndHorizontal();
 
@@ -317,12 +317,12 @@ public class TerrainBrush : MonoBehaviour {
         if (stylesInit) return;
         stylesInit = true;
         Texture2D bg = MakeTex(1, 1, new Color(0.09f, 0.09f, 0.14f, 0.97f));
-        Texture2D bgI = MakeTex(1, 1, new Color(0.12f, 0.12f, 0.19f, 0.92f));
-        Texture2D nb = MakeTex(1, 1, new Color(0.2f, 0.2f, 0.3f));
-        Texture2D hb = MakeTex(1, 1, new Color(0.28f, 0.28f, 0.42f));
-        Texture2D ab = MakeTex(1, 1, new Color(0.25f, 0.55f, 0.95f));
-        Texture2D tb = MakeTex(1, 1, new Color(0.15f, 0.15f, 0.22f));
-        Texture2D tab = MakeTex(1, 1, new Color(0.22f, 0.5f, 0.88f));
+        Texture2D sectionBg = MakeTex(1, 1, new Color(0.12f, 0.12f, 0.19f, 0.92f));
+        Texture2D btnBg = MakeTex(1, 1, new Color(0.2f, 0.2f, 0.3f));
+        Texture2D btnHoverBg = MakeTex(1, 1, new Color(0.28f, 0.28f, 0.42f));
+        Texture2D btnActiveBg = MakeTex(1, 1, new Color(0.25f, 0.55f, 0.95f));
+        Texture2D tabBg = MakeTex(1, 1, new Color(0.15f, 0.15f, 0.22f));
+        Texture2D tabActiveBg = MakeTex(1, 1, new Color(0.22f, 0.5f, 0.88f));
         accentTex = MakeTex(1, 1, new Color(0.25f, 0.55f, 0.95f, 0.7f));
 
         panelStyle = new GUIStyle(GUI.skin.box) { normal = { background = bg }, padding = new RectOffset(12, 12, 10, 12) };
@@ -333,14 +333,14 @@ public class TerrainBrush : MonoBehaviour {
         closeStyle.normal.background = MakeTex(1, 1, new Color(0.15f, 0.15f, 0.2f));
         closeStyle.hover.background = MakeTex(1, 1, new Color(0.25f, 0.15f, 0.15f));
         btnStyle = new GUIStyle(GUI.skin.button) { fontSize = 13, margin = new RectOffset(2, 2, 2, 2) };
-        btnStyle.normal.background = nb; btnStyle.hover.background = hb;
+        btnStyle.normal.background = btnBg; btnStyle.hover.background = btnHoverBg;
         btnStyle.normal.textColor = new Color(0.88f, 0.88f, 0.96f); btnStyle.hover.textColor = Color.white;
         btnActiveStyle = new GUIStyle(GUI.skin.button) { fontSize = 13, fontStyle = FontStyle.Bold, margin = new RectOffset(2, 2, 2, 2) };
-        btnActiveStyle.normal.background = ab; btnActiveStyle.normal.textColor = Color.white;
+        btnActiveStyle.normal.background = btnActiveBg; btnActiveStyle.normal.textColor = Color.white;
         tabStyle = new GUIStyle(GUI.skin.button) { fontSize = 12, margin = new RectOffset(1, 1, 0, 0) };
-        tabStyle.normal.background = tb; tabStyle.normal.textColor = new Color(0.7f, 0.7f, 0.8f); tabStyle.hover.textColor = Color.white;
-        tabActiveStyle = new GUIStyle(tabStyle); tabActiveStyle.normal.background = tab; tabActiveStyle.normal.textColor = Color.white; tabActiveStyle.fontStyle = FontStyle.Bold;
-        sectionStyle = new GUIStyle(GUI.skin.box) { normal = { background = bgI }, padding = new RectOffset(10, 10, 8, 8) };
+        tabStyle.normal.background = tabBg; tabStyle.normal.textColor = new Color(0.7f, 0.7f, 0.8f); tabStyle.hover.textColor = Color.white;
+        tabActiveStyle = new GUIStyle(tabStyle); tabActiveStyle.normal.background = tabActiveBg; tabActiveStyle.normal.textColor = Color.white; tabActiveStyle.fontStyle = FontStyle.Bold;
+        sectionStyle = new GUIStyle(GUI.skin.box) { normal = { background = sectionBg }, padding = new RectOffset(10, 10, 8, 8) };
     }
 
     private static Texture2D MakeTex(int w, int h, Color c) {
