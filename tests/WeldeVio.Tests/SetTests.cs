@@ -70,6 +70,15 @@ public class SetTests : WorkshopTest
         Assert.Contains("Failed to parse map", Log.ToString());
         Assert.Empty(LoadedMap.Bricks);
         Assert.Equal("Empty", LoadedMap.Name);
+
+        await Call("v1/workshop/sets/create", new StringContent("{\"name\":\"Other\"}"));
+        Headless.Click("Change Set");
+        WorkshopServer gone = await WorkshopServer.StartAsync(new WorkshopServerOptions());
+        await gone.DisposeAsync();
+        System.Environment.SetEnvironmentVariable("WELDEVIO_API_URL", gone.Url);
+        Headless.Click(After("Other")); // its scripts cannot be fetched
+        Assert.Equal("Other", LoadedMap.Name);
+        Assert.Empty(ScriptManager.instance.Scripts); // not the first set's main.js, to be saved over Other's
     }
 
     [Fact]

@@ -38,6 +38,7 @@ public class ScriptManager : MonoBehaviour
     public void FetchScripts(int setId)
     {
         if (IsFetching || !WeldeVioAuth.instance.IsLoggedIn) return;
+        if (setId != CurrentSetId) Scripts.Clear(); // another set's scripts must not be saved to this one
         CurrentSetId = setId;
         StartCoroutine(DoFetch(setId));
     }
