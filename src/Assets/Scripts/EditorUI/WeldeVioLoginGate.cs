@@ -395,6 +395,7 @@ public class WeldeVioLoginGate : MonoBehaviour
 
     void SelectSet(int id, string name)
     {
+        if (isLoadingMap) return; // a set's map is still downloading
         SelectedSetId = id;
         SelectedSetName = name;
 
@@ -426,6 +427,13 @@ public class WeldeVioLoginGate : MonoBehaviour
                 httpCode = code;
             }
         );
+
+        if (Phase != GatePhase.SetPicker) // logged out while downloading
+        {
+            isLoadingMap = false;
+            loadingStatus = "";
+            yield break;
+        }
 
         if (success && brkData != null && brkData.Length > 0)
         {
