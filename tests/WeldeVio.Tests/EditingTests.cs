@@ -50,6 +50,11 @@ public class EditingTests : WorkshopTest
     {
         OpenNewSet();
         Vector3 at = Insert("Cube").Position;
+        string blocked = Path.Combine(Application.temporaryCachePath, "publish_1.brk");
+        Directory.CreateDirectory(blocked); // the export cannot write its file
+        Headless.Click("Publish");
+        Shows("Failed");
+        Directory.Delete(blocked);
         Headless.Click("Publish");
         Shows("Published!");
         Headless.Click("Change Set");

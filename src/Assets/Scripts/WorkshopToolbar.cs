@@ -310,9 +310,19 @@ public class WorkshopToolbar : MonoBehaviour
 
         // Export map
         string tempPath = System.IO.Path.Combine(Application.temporaryCachePath, string.Format("publish_{0}.brk", setId));
-        MapExporter.Export(EditorMain.instance.LoadedMap, tempPath, Map.MapVersion.v2, false);
-
-        byte[] fileData = System.IO.File.ReadAllBytes(tempPath);
+        byte[] fileData;
+        try
+        {
+            MapExporter.Export(EditorMain.instance.LoadedMap, tempPath, Map.MapVersion.v2, false);
+            fileData = System.IO.File.ReadAllBytes(tempPath);
+        }
+        catch (System.Exception e)
+        {
+            publishStatus = "Failed";
+            Debug.LogError(string.Format("[WorkshopToolbar] Publish failed: {0}", e.Message));
+            isPublishing = false;
+            yield break;
+        }
         publishStatus = string.Format("Uploading {0}KB...", fileData.Length / 1024);
         yield return null;
 
