@@ -109,6 +109,7 @@ public class OutputConsole : MonoBehaviour
         GUILayout.Label("Output", headerStyle, GUILayout.Width(60));
 
         string[] filterLabels = { "All", "Warn+", "Errors" };
+        int shownLevel = filterLevel; // a filter clicked now applies from the next event, whose layout pass counts its entries
         for (int i = 0; i < filterLabels.Length; i++)
         {
             GUIStyle fs = filterLevel == i ? btnStyle : GUI.skin.button;
@@ -138,9 +139,9 @@ public class OutputConsole : MonoBehaviour
             LogEntry e = entries[i];
 
             // Filter
-            if (filterLevel == 1 && e.type != LogType.Warning && e.type != LogType.Error && e.type != LogType.Exception)
+            if (shownLevel == 1 && e.type != LogType.Warning && e.type != LogType.Error && e.type != LogType.Exception)
                 continue;
-            if (filterLevel == 2 && e.type != LogType.Error && e.type != LogType.Exception)
+            if (shownLevel == 2 && e.type != LogType.Error && e.type != LogType.Exception)
                 continue;
 
             GUIStyle lineStyle = entryInfoStyle;
