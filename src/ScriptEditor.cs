@@ -126,12 +126,13 @@ public class ScriptEditor : MonoBehaviour
                 SetActiveTab(i);
 
             // Dirty indicator
-            if (sm.HasUnsavedChanges)
+            if (sm.Scripts[i].isDirty)
                 GUILayout.Label("●", tabDirtyStyle, GUILayout.Width(12));
 
             if (GUILayout.Button("×", new GUIStyle(GUI.skin.label) { fontSize = 14, normal = { textColor = new Color(0.6f, 0.4f, 0.4f) } }, GUILayout.Width(16)))
             {
                 sm.RemoveScript(i);
+                if (i < activeTab) activeTab--;
                 if (activeTab >= sm.Scripts.Count) activeTab = Mathf.Max(0, sm.Scripts.Count - 1);
             }
             GUILayout.EndHorizontal();
@@ -208,6 +209,7 @@ public class ScriptEditor : MonoBehaviour
             {
                 sm.Scripts[activeTab].filename = newFilename;
                 sm.HasUnsavedChanges = true;
+                sm.Scripts[activeTab].isDirty = true;
             }
             GUILayout.Space(8);
             GUILayout.Label("Type:", labelStyle, GUILayout.Width(35));
@@ -218,11 +220,13 @@ public class ScriptEditor : MonoBehaviour
             {
                 sm.Scripts[activeTab].script_type = "server";
                 sm.HasUnsavedChanges = true;
+                sm.Scripts[activeTab].isDirty = true;
             }
             if (GUILayout.Button("Local", new GUIStyle(btnStyle) { normal = { textColor = localColor } }, GUILayout.Height(22), GUILayout.Width(55)))
             {
                 sm.Scripts[activeTab].script_type = "local";
                 sm.HasUnsavedChanges = true;
+                sm.Scripts[activeTab].isDirty = true;
             }
             GUILayout.FlexibleSpace();
             int lineCount = sm.Scripts[activeTab].code.Split('\n').Length;
@@ -247,6 +251,7 @@ public class ScriptEditor : MonoBehaviour
             {
                 sm.Scripts[activeTab].code = newCode;
                 sm.HasUnsavedChanges = true;
+                sm.Scripts[activeTab].isDirty = true;
             }
             GUILayout.EndHorizontal();
             GUILayout.EndScrollView();
@@ -519,7 +524,7 @@ public class ScriptEditor : MonoBehaviour
             brickScriptCode =
                 "// Script for '" + brick.Name + "'\n" +
                 "// Example: Kill part\n" +
-                "const brick = world.bricks.find('" + brick.Name + "');\n" +
+                "const brick = world.bricks.find('" + brick.Name.Replace("\\", "\\\\").Replace("'", "\\'") + "');\n" +
                 "brick.touching(player => {\n" +
                 "    player.kill();\n" +
                 "});\n";

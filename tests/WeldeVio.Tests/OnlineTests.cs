@@ -21,6 +21,10 @@ public class OnlineTests : WorkshopTest
         Headless.Click("×");
         Headless.Click("+ New Script");
         Shows("📜 script3.js"); // not a second script2.js
+        Headless.Click("+ New Script");
+        Headless.Click("📜 script3.js");
+        Headless.Click("×"); // a tab left of the active one
+        Assert.Equal("script3.js", Headless.Elements.Single(e => e.Number == After("File:")).Text);
         Headless.Click("×");
         Headless.Type(After("File:"), "game.js");
         Headless.Click("Local");
@@ -37,18 +41,21 @@ public class OnlineTests : WorkshopTest
         Assert.Equal(("game.js", "local", code), (saved.filename, saved.script_type, saved.code));
         Headless.Click("Help");
         Shows("Scripting Reference");
+        Headless.Click("+ New Script");
+        Assert.Single(Headless.Elements, e => e.Text == "●"); // only the new script's tab, not the saved game.js
 
         Headless.Click("Parts");
         Headless.Click("Cube");
         Headless.Click("🧱 cube");
+        Headless.Type(After("Name"), "Bob's cube");
         Headless.Click("+ Script");
-        Shows("[Brick] cube");
-        Assert.Contains("world.bricks.find('cube')", Headless.Elements.First(e => e.Kind == "area").Text);
+        Shows("[Brick] Bob's cube");
+        Assert.Contains("world.bricks.find('Bob\\'s cube')", Headless.Elements.First(e => e.Kind == "area").Text);
         Headless.Type(Code, "brick.kill();");
         Assert.Equal("brick.kill();", LoadedMap.Bricks.Single().ScriptCode);
         Headless.Click("📋 game.js");
         Assert.Equal(code, Headless.Elements.First(e => e.Kind == "area").Text);
-        Headless.Click("[Brick] cube");
+        Headless.Click("[Brick] Bob's cube");
         Assert.Equal("brick.kill();", Headless.Elements.First(e => e.Kind == "area").Text);
     }
 

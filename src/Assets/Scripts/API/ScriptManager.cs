@@ -26,6 +26,7 @@ public class ScriptManager : MonoBehaviour
         public string code;
         public int sortOrder;
         public string script_type = "server"; // "server", "replicated" or "server_storage"
+        public bool isDirty; // changed since the last load or save
     }
 
     private void Awake()
@@ -112,6 +113,7 @@ public class ScriptManager : MonoBehaviour
         if (success)
         {
             HasUnsavedChanges = false;
+            foreach (ScriptFile s in Scripts) s.isDirty = false;
             LastStatus = "Saved!";
             Debug.Log("[ScriptManager] Scripts saved");
             // Re-fetch to confirm what the server actually has
@@ -208,7 +210,8 @@ public class ScriptManager : MonoBehaviour
             filename = filename,
             code = defaultCode,
             sortOrder = Scripts.Count,
-            script_type = scriptType
+            script_type = scriptType,
+            isDirty = true
         });
         HasUnsavedChanges = true;
     }
