@@ -80,6 +80,7 @@ namespace UnityEngine
     public static class GUIUtility
     {
         public static int keyboardControl;
+        public static Vector2 GUIToScreenPoint(Vector2 guiPoint) => Imgui.ScreenPoint(guiPoint);
     }
 
     public static class GUI
@@ -284,6 +285,14 @@ namespace UnityEngine
             Vector3 p = GUI.matrix.inverse.MultiplyPoint3x4(new Vector3(Input.mouse.x, Input.mouse.y, 0));
             Vector2 o = clips.Count > 0 ? Offset : Vector2.zero;
             return new Vector2(p.x - o.x, p.y - o.y);
+        }
+
+        /// <summary>LocalMouse's inverse: a point of the current area, scroll view and matrix on the screen.</summary>
+        internal static Vector2 ScreenPoint(Vector2 local)
+        {
+            Vector2 o = clips.Count > 0 ? Offset : Vector2.zero;
+            Vector3 p = GUI.matrix.MultiplyPoint3x4(new Vector3(local.x + o.x, local.y + o.y, 0));
+            return new Vector2(p.x, p.y);
         }
 
         internal static Vector2 TextSize(string text, GUIStyle style, float minHeight)

@@ -27,6 +27,9 @@ public class PanelTests : WorkshopTest
         Drag(Headless.Find("🧱 Brick").Point, Headless.Find("📁 New Group").Point);
         Shows("Children: 1");
         Assert.Same(LoadedMap.Groups.Single(), LoadedMap.Bricks.Single().Parent);
+        Headless.Click("🧱 Brick");
+        Drag(Headless.Find("🧱 Brick").Point, Headless.Find("🧱 Brick").Point + new Vector2(2, 0)); // a click that slips by 2 points
+        Assert.Same(LoadedMap.Groups.Single(), LoadedMap.Bricks.Single().Parent);
 
         Headless.Click(After("ServerScriptService"));
         Headless.Click(After("ReplicatedStorage"));
@@ -43,11 +46,13 @@ public class PanelTests : WorkshopTest
         Assert.Equal(ScriptManager.instance.Scripts[0].code, LoadedMap.Bricks.Single().ScriptCode);
         Shows("🧱⚡ Brick");
         Shows("[Brick] Brick");
+        Headless.Type(Headless.Elements.First(e => e.Kind == "area").Number, "mine");
 
         Headless.Click("Close");
+        Drag(Headless.Find("📜 main.js").Point, Headless.Find("📜 main.js").Point + new Vector2(2, 0));
         Headless.Click(Headless.Find("🧱⚡ Brick").Number - 1); // its ▶ shows the brick's script row
         Drag(Headless.Find("📜 Script").Point, new Vector2(900, 600)); // the selected brick's own script onto itself
-        Assert.Equal(ScriptManager.instance.Scripts[0].code, LoadedMap.Bricks.Single().ScriptCode);
+        Assert.Equal("mine", LoadedMap.Bricks.Single().ScriptCode);
     }
 
     [Fact]

@@ -32,6 +32,7 @@ public class DockablePanels : MonoBehaviour
     private int dragScriptIndex;
     private Brick dragScriptBrick;
     private string dragScriptName;
+    private Vector2 dragScriptStart;
 
     private Dictionary<int, bool> expandedNodes = new Dictionary<int, bool>();
 
@@ -572,7 +573,7 @@ public class DockablePanels : MonoBehaviour
                     dragItemId = brick.ID;
                     dragItemType = Map.ElementType.Brick;
                     dragItemName = brick.Name;
-                    dragItemStart = Event.current.mousePosition;
+                    dragItemStart = GUIUtility.GUIToScreenPoint(Event.current.mousePosition);
                 }
             }
         }
@@ -596,6 +597,7 @@ public class DockablePanels : MonoBehaviour
                     dragScriptIndex = -1;
                     dragScriptBrick = brick;
                     dragScriptName = "Script (" + brick.Name + ")";
+                    dragScriptStart = GUIUtility.GUIToScreenPoint(Event.current.mousePosition);
                 }
             }
             GUILayout.EndHorizontal();
@@ -627,6 +629,7 @@ public class DockablePanels : MonoBehaviour
                     dragScriptIndex = index;
                     dragScriptBrick = null;
                     dragScriptName = script.filename;
+                    dragScriptStart = GUIUtility.GUIToScreenPoint(Event.current.mousePosition);
                 }
             }
         }
@@ -936,6 +939,7 @@ public class DockablePanels : MonoBehaviour
     void HandleScriptDrop(Vector2 dropPos)
     {
         if (EditorMain.instance == null || !EditorMain.instance.MapIsLoaded) return;
+        if (Vector2.Distance(GUIUtility.GUIToScreenPoint(dropPos), dragScriptStart) < ITEM_DRAG_THRESHOLD) return; // a click, not a drag
 
         if (EditorUI.instance != null && EditorUI.instance.SelectedElements.Count == 1 &&
             EditorUI.instance.SelectedElements[0].Type == Map.ElementType.Brick)
@@ -963,6 +967,7 @@ public class DockablePanels : MonoBehaviour
     void HandleItemDrop(Vector2 dropPos)
     {
         if (EditorMain.instance == null || !EditorMain.instance.MapIsLoaded) return;
+        if (Vector2.Distance(GUIUtility.GUIToScreenPoint(dropPos), dragItemStart) < ITEM_DRAG_THRESHOLD) return; // a click, not a drag
         Map map = EditorMain.instance.LoadedMap;
 
         if (dragItemType == Map.ElementType.Brick)
