@@ -64,5 +64,7 @@ public class ConsoleAndPresenceTests : WorkshopTest
         Start();
         WaitFor(() => discord.Frames.Count >= 4);
         Assert.Contains("\"client_id\"", discord.Frames[3]);
+        Headless.Wait(1);
+        Assert.Equal(4, discord.Frames.Count); // one connect at start, not a second one from the first Update
     }
 }

@@ -16,6 +16,7 @@ public class DiscordRPC : MonoBehaviour
 
     private const string APPLICATION_ID = "YOUR_DISCORD_APPLICATION_ID"; // Discord application ID
     private NamedPipeClientStream pipe;
+    private readonly object pipeLock = new object(); // the worker and the main thread share the pipe
     private bool connected = false;
     private int nonce = 0;
     private float reconnectTimer = 0f;
@@ -43,6 +44,7 @@ public class DiscordRPC : MonoBehaviour
 
     void Start()
     {
+        reconnectTimer = RECONNECT_INTERVAL; // the first Update must not start a second connect
         TryConnect();
     }
 
@@ -112,15 +114,16 @@ public class DiscordRPC : MonoBehaviour
                 // Discord uses named pipes: \\.\pipe\discord-ipc-0 through discord-ipc-9
                 for (int i = 0; i < 10; i++)
                 {
+                    NamedPipeClientStream candidate = null;
                     try
                     {
                         string pipeName = $"discord-ipc-{i}";
-                        var candidate = new NamedPipeClientStream(".", pipeName, PipeDirection.InOut, PipeOptions.Asynchronous);
+                        candidate = new NamedPipeClientStream(".", pipeName, PipeDirection.InOut, PipeOptions.Asynchronous);
                         candidate.Connect(1000); // 1 second timeout
                         pipe = candidate;
                         break;
                     }
-                    catch { /* try next */ }
+                    catch { candidate?.Dispose(); /* try next */ }
                 }
 
                 if (pipe == null || !pipe.IsConnected)
@@ -147,24 +150,27 @@ public class DiscordRPC : MonoBehaviour
             catch (Exception e)
             {
                 Debug.Log($"[DiscordRPC] Connection failed: {e.Message}");
-                connected = false;
+                Disconnect();
             }
         });
     }
 
     private void Disconnect()
     {
-        if (pipe != null)
+        lock (pipeLock)
         {
-            try
+            if (pipe != null)
             {
-                if (pipe.IsConnected) pipe.Close();
-                pipe.Dispose();
+                try
+                {
+                    if (pipe.IsConnected) pipe.Close();
+                    pipe.Dispose();
+                }
+                catch { }
+                pipe = null;
             }
-            catch { }
-            pipe = null;
+            connected = false;
         }
-        connected = false;
     }
 
     // === Presence Update ===
@@ -186,7 +192,7 @@ public class DiscordRPC : MonoBehaviour
             sb.Append($"\"timestamps\":{{\"start\":{startTimestamp}}},");
             sb.Append("\"assets\":{");
             if (pendingLargeImage != null) sb.Append($"\"large_image\":\"{EscapeJson(pendingLargeImage)}\"");
-            if (pendingLargeText != null) sb.Append($",\"large_text\":\"{EscapeJson(pendingLargeText)}\"");
+            if (pendingLargeText != null) sb.Append($"{(pendingLargeImage != null ? "," : "")}\"large_text\":\"{EscapeJson(pendingLargeText)}\"");
             sb.Append("}");
 
             sb.Append("}},\"nonce\":\"");
@@ -210,9 +216,12 @@ public class DiscordRPC : MonoBehaviour
         byte[] header = new byte[8];
         BitConverter.GetBytes(opcode).CopyTo(header, 0);
         BitConverter.GetBytes(bytes.Length).CopyTo(header, 4);
-        pipe.Write(header, 0, header.Length);
-        pipe.Write(bytes, 0, bytes.Length);
-        pipe.Flush();
+        lock (pipeLock) // one whole frame at a time, and no Disconnect in between
+        {
+            pipe.Write(header, 0, header.Length);
+            pipe.Write(bytes, 0, bytes.Length);
+            pipe.Flush();
+        }
     }
 
     private (int op, string data) ReadFrame()
