@@ -124,7 +124,9 @@ public class SceneTests : WorkshopTest
         Headless.Click("V1 Brick Terrain");
         Assert.Null(SmoothTerrain.instance.GetComponentInChildren<Terrain>());
         Headless.Click("V2 Smooth Terrain");
+        Texture2D grass = data.terrainLayers[0].diffuseTexture;
         Headless.Click("Remove Terrain");
         Shows("No terrain created yet.");
+        Assert.True(data == null && grass == null); // destroyed with the terrain, not left in memory
     }
 }

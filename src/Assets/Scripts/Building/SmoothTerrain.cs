@@ -215,6 +215,10 @@ public class SmoothTerrain : MonoBehaviour
         if (terrain != null)
         {
             Destroy(terrain.gameObject);
+            // The data, layer, texture and material made at runtime are assets: they go only when destroyed
+            if (terrain.materialTemplate != null) Destroy(terrain.materialTemplate);
+            foreach (TerrainLayer layer in terrainData.terrainLayers) { Destroy(layer.diffuseTexture); Destroy(layer); }
+            Destroy(terrainData);
             terrain = null;
             terrainData = null;
             terrainCollider = null;
