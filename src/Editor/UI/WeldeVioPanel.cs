@@ -177,7 +177,7 @@ public class WeldeVioPanel : MonoBehaviour
     private IEnumerator WaitForLogin()
     {
         while (WeldeVioAuth.instance.IsLoggingIn) yield return null;
-        if (WeldeVioAuth.instance.IsLoggedIn)
+        if (WeldeVioAuth.instance.IsLoggedIn && mode == PanelMode.Login) // not if the user cancelled meanwhile
         {
             inputPassword = ""; // clear password
             mode = PanelMode.SetManager;
